@@ -316,9 +316,13 @@ namespace QuaveDor
                     psi.FileName = launcherExePath;
                     psi.WorkingDirectory = installPath;
                     psi.UseShellExecute = true;
-                    // If starting the updater throws, the files are already installed but the
-                    // catch still reports a failed install.
-                    Process.Start(psi);
+                    // The files are already installed, so an updater that fails to start or whose
+                    // prompt is cancelled does not turn the install into a failure.
+                    try
+                    {
+                        Process.Start(psi);
+                    }
+                    catch { }
                 }
 
                 this.Close();
