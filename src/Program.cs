@@ -31,10 +31,10 @@ namespace QuaveDor
         /// Releasing the capture and then sending a caption hit makes Windows run its own title-bar
         /// drag, which this borderless form otherwise lacks.
         /// </summary>
-        [DllImportAttribute("user32.dll")]
+        [DllImport("user32.dll")]
         public static extern bool ReleaseCapture();
 
-        [DllImportAttribute("user32.dll")]
+        [DllImport("user32.dll")]
         public static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, int lParam);
 
         public SetupForm()
