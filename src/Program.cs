@@ -142,7 +142,7 @@ namespace QuaveDor
             browseButton.ForeColor = ColorGold;
             browseButton.BackColor = Color.FromArgb(32, 18, 7);
             browseButton.Cursor = Cursors.Hand;
-            browseButton.FlatAppearance.BorderColor = Color.FromArgb(80, 246, 194, 15);
+            browseButton.FlatAppearance.BorderColor = Color.FromArgb(80, ColorGold);
             browseButton.Click += (s, e) =>
             {
                 using (FolderBrowserDialog fbd = new FolderBrowserDialog())
@@ -233,7 +233,7 @@ namespace QuaveDor
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            using (Pen borderPen = new Pen(Color.FromArgb(80, 246, 194, 15), 1))
+            using (Pen borderPen = new Pen(Color.FromArgb(80, ColorGold), 1))
             {
                 // One less than the size, because a 1px pen draws the right and bottom edges just
                 // outside the given rectangle and would be clipped.
