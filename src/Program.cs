@@ -68,7 +68,7 @@ namespace QuaveDor
             }
             catch { }
 
-            // 1. Header Bar
+            // Header Bar
             Panel headerPanel = new Panel();
             headerPanel.Location = new Point(0, 0);
             headerPanel.Size = new Size(620, 36);
@@ -103,7 +103,7 @@ namespace QuaveDor
             headerPanel.Controls.Add(headerLabel);
             headerPanel.Controls.Add(closeButton);
 
-            // 2. Textos principais
+            // Textos principais
             Label titleLabel = new Label();
             titleLabel.Text = "Instalação do CalreTor Interlude";
             titleLabel.Location = new Point(30, 56);
@@ -117,7 +117,7 @@ namespace QuaveDor
             descLabel.Size = new Size(550, 42);
             descLabel.ForeColor = Color.FromArgb(175, 160, 140);
 
-            // 3. Seleção da pasta
+            // Seleção da pasta
             Label pathLabel = new Label();
             pathLabel.Text = "Pasta de Instalação do Jogo:";
             pathLabel.Location = new Point(32, 145);
@@ -155,7 +155,7 @@ namespace QuaveDor
                 }
             };
 
-            // 4. Checkboxes
+            // Checkboxes
             _chkDesktop = new CheckBox();
             _chkDesktop.Text = "Criar atalho na Área de Trabalho (Desktop)";
             _chkDesktop.Location = new Point(32, 215);
@@ -177,7 +177,7 @@ namespace QuaveDor
             _chkLaunchNow.Checked = true;
             _chkLaunchNow.ForeColor = Color.FromArgb(230, 220, 200);
 
-            // 5. Status e Instalação
+            // Status e Instalação
             _lblStatus = new Label();
             _lblStatus.Text = "Pronto para instalar.";
             _lblStatus.Location = new Point(32, 305);
